@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class ShowOnEnable : MonoBehaviour
+{
+    private void OnEnable()
+    {
+        // Replays the show animation each time the object is re-enabled.
+        GetComponent<Animator>().SetTrigger("show");
+    }
+}
