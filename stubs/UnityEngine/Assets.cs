@@ -104,7 +104,8 @@ namespace UnityEngine
 
         public static void LogException(Exception exception)
         {
-            Console.WriteLine("Exception: " + exception.GetType().Name + ": " + exception.Message);
+            string at = exception.StackTrace?.Split('\n')[0].Trim();
+            Console.WriteLine("Exception: " + exception.GetType().Name + ": " + exception.Message + (at == null ? "" : " (" + at + ")"));
         }
     }
 

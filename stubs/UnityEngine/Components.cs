@@ -33,13 +33,13 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Keeps the triggers and bools set; Changed tells the host of each one.
+    /// Keeps the triggers and bools set; Changed, set by the host, hears of each one.
     /// </summary>
     public class Animator : Behaviour
     {
         private readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
 
-        public static event System.Action<Animator, string> Changed;
+        public static System.Action<Animator, string> Changed;
 
         public void SetTrigger(string name)
         {
@@ -59,7 +59,8 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// A one-shot stops after its clip's length on the clock; a loop plays until stopped.
+    /// A one-shot stops after its clip's length on the clock; a loop plays until stopped. Started,
+    /// set by the host, hears of each Play.
     /// </summary>
     public class AudioSource : Behaviour
     {
@@ -70,7 +71,7 @@ namespace UnityEngine
         private bool playing;
         private float startTime;
 
-        public static event System.Action<AudioSource> Started;
+        public static System.Action<AudioSource> Started;
 
         public float time => Time.time - startTime;
         public bool isPlaying => playing && (loop || clip == null || time < clip.length);

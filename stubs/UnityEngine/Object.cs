@@ -101,6 +101,7 @@ namespace UnityEngine
         {
             var clone = new GameObject(name);
             clone.active = active;
+            clones[this] = clone;
             clones[transform] = clone.transform;
             clone.transform.localPosition = transform.localPosition;
             clone.transform.localScale = transform.localScale;
