@@ -124,14 +124,14 @@ public class MapEditorScript : MonoBehaviour
                             break;
                         case EditorState.PlacingMonster:
                             mapData.monsterSpawn = new Vector2Int((int)offsetWorldClick.x, (int)offsetWorldClick.y);
-                            UpdateMarkers();
                             mapData.hasMonster = true;
+                            UpdateMarkers();
                             state = EditorState.Main;
                             break;
                         case EditorState.PlacingTreasure:
                             mapData.victorySpawn = new Vector2Int((int)offsetWorldClick.x, (int)offsetWorldClick.y);
+                            mapData.hasTreasure = true;
                             UpdateMarkers();
-                            mapData.hasTreasure = true;   
                             state = EditorState.Main;
                             break;
                         case EditorState.PlacingPuddles:
@@ -492,7 +492,7 @@ public class MapEditorScript : MonoBehaviour
             sw.Write($"thunder {mapData.minThunderDelay} {mapData.maxThunderDelay}\n");
         }
 
-        if (mapData.minMonsterDistance > 0 && !mapData.monsterRandomPos)
+        if (mapData.minMonsterDistance > 0 && mapData.monsterRandomPos)
         {
             sw.Write("minDistance " + mapData.minMonsterDistance + "\n");
         }

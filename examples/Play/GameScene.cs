@@ -110,7 +110,7 @@ public class GameScene
 
     private GameObject Icon(string name, Transform parent, Sprite sprite)
     {
-        GameObject icon = Make(name, parent);
+        GameObject icon = Make(name, parent, false);
         icon.AddComponent<SpriteRenderer>().sprite = sprite;
         icons.Add(icon);
         return icon;
@@ -151,8 +151,8 @@ public class GameScene
         animationScript = Wire(animatorObject.AddComponent<AnimationScript>(), ("gameScript", game),
             ("gunshotParticles", Make("Gunshot particles", animatorObject.transform).AddComponent<ParticleSystem>()), ("gunFlash", gunFlash));
 
-        LineRenderer playerLine = Make("Player trail", grid.transform).AddComponent<LineRenderer>();
-        LineRenderer monsterLine = Make("Monster trail", grid.transform).AddComponent<LineRenderer>();
+        LineRenderer playerLine = Make("Player trail", grid.transform, false).AddComponent<LineRenderer>();
+        LineRenderer monsterLine = Make("Monster trail", grid.transform, false).AddComponent<LineRenderer>();
         trails.Add(playerLine);
         trails.Add(monsterLine);
 
