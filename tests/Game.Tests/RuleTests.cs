@@ -114,7 +114,7 @@ public class RuleTests : Session
     public void PuzzleTrophyIdsPackSizeHintAndThunderAndCountTheirWins()
     {
         Assert.Equal("Large, Mixed, Thunder", Trophy.GetName(ETrophy.Puzzle, 23));
-        Assert.Equal("Chosen, Arrows", Trophy.GetName(ETrophy.Puzzle, 0));
+        Assert.Equal("Chosen, Arrows, Thunder", Trophy.GetName(ETrophy.Puzzle, 12));
         Assert.Equal("Crown of Qhiztaca,\nthe Cursed King", Trophy.GetName(ETrophy.Campaign, 4));
         Assert.Equal("", Trophy.GetName(ETrophy.Campaign, 5));
         Start();
