@@ -16,9 +16,7 @@ public class GameScene
     public Animator gameAnimator;
     public AnimationScript animationScript;
     public GameObject hud;
-    public GameObject menus;
     public GameObject background;
-    public GameObject gunFlash;
     public GameObject loadingScreen;
     public MovementLoggerScript logger;
     public RectTransform logContent;
@@ -146,7 +144,7 @@ public class GameScene
 
         GameObject animatorObject = Make("Animator", null);
         gameAnimator = animatorObject.AddComponent<Animator>();
-        gunFlash = Make("Gun flash", animatorObject.transform, false);
+        GameObject gunFlash = Make("Gun flash", animatorObject.transform, false);
         panels.Add(gunFlash);
         animationScript = Wire(animatorObject.AddComponent<AnimationScript>(), ("gameScript", game),
             ("gunshotParticles", Make("Gunshot particles", animatorObject.transform).AddComponent<ParticleSystem>()), ("gunFlash", gunFlash));
@@ -268,8 +266,7 @@ public class GameScene
 
     private void BuildMenus()
     {
-        menus = Make("Menus", null);
-        Transform t = menus.transform;
+        Transform t = Make("Menus", null).transform;
 
         background = Panel("Background", t, true);
         var images = Enumerable.Range(1, 3).Select(i => Make("Background " + i, background.transform).AddComponent<Image>()).ToArray();
