@@ -276,6 +276,7 @@ public class GameScript : MonoBehaviour
 
     public void StartPuzzle(string level, int size, int hint, int thunder)
     {
+        currentLevel = 0;
         helpPanelAlreadyShown = false;
 
         LoadMap(level, 0);
@@ -705,11 +706,12 @@ public class GameScript : MonoBehaviour
 
         // If the previous step's monster turn is still scheduled, it runs immediately and the
         // scheduled call is cancelled. Fast input therefore never skips the monster's move or runs
-        // it twice.
+        // it twice. A turn that catches the player drops the input.
         if (!readyToMove)
         {
             MonstersTurn();
             CancelInvoke(nameof(MonstersTurn));
+            if (cutscene) return;
 
             readyToMove = true;
         }
@@ -1021,11 +1023,12 @@ public class GameScript : MonoBehaviour
         if (cutscene) return;
 
         // Like Move, a pending monster turn is resolved first, so the shot is checked against the
-        // monster's updated position.
+        // monster's updated position, and a turn that catches the player drops the shot.
         if (!readyToMove)
         {
             MonstersTurn();
             CancelInvoke(nameof(MonstersTurn));
+            if (cutscene) return;
 
             readyToMove = true;
         }

@@ -180,9 +180,9 @@ public class MapEditorScript : MonoBehaviour
                             dragged = true;
                             Vector2Int mapPos1 = mapData.WorldToMap(currentCursor);
                             Vector2Int mapPos2 = mapData.WorldToMap(pos);
-                            // Only straight moves change connections; a diagonal jump updates the
-                            // cursor without touching walls.
-                            if (mapPos2.x == mapPos1.x || mapPos2.y == mapPos1.y)
+                            // Only moves to a neighbouring cell change connections; a diagonal or
+                            // longer jump updates the cursor without touching walls.
+                            if (Mathf.Abs(mapPos2.x - mapPos1.x) + Mathf.Abs(mapPos2.y - mapPos1.y) == 1)
                             {
                                 if (IsVectorInMap(mapPos1) && IsVectorInMap(mapPos2))
                                 {
@@ -506,16 +506,16 @@ public class MapEditorScript : MonoBehaviour
     }
 
     /// <summary>
-    /// Accepts clicks inside the centred map, with one extra cell scaled by the editor's scale on
-    /// the high edges.
+    /// Accepts clicks inside the centred map; odd sizes reach one more cell, scaled by the editor's
+    /// scale, past the half size on the high edges.
     /// </summary>
     private bool ValidClickPosition(Vector3 worldPos)
     {
         Vector3 worldClick = GetWorldClick();
         var size = mapData.size/2;
         var d = 1f / transform.localScale.x;
-        return worldClick.x > -size && worldClick.x <= size + d &&
-               worldClick.y > -size && worldClick.y <= size + d;
+        return worldClick.x > -size && worldClick.x <= size + d * (mapData.size % 2) &&
+               worldClick.y > -size && worldClick.y <= size + d * (mapData.size % 2);
     }
 
     /// <summary>

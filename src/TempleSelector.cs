@@ -27,8 +27,7 @@ public class TempleSelector : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        // Smoothing time scales with frame time, so the slide speed depends on frame rate.
-        xOffset = Mathf.SmoothDamp(xOffset, -currentTemple*1500, ref xOffsetSpeed, Time.deltaTime * animationTime);
+        xOffset = Mathf.SmoothDamp(xOffset, -currentTemple*1500, ref xOffsetSpeed, animationTime);
         mapScroller.localPosition = new Vector2(xOffset, 0f);
     }
 

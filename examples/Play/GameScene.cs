@@ -363,7 +363,7 @@ public class GameScene
         var templeSelector = selector.AddComponent<TempleSelector>();
         templeSelector.templeCount = 5;
         templeSelector.mapScroller = templePages;
-        templeSelector.animationTime = 10f;
+        templeSelector.animationTime = 0.2f;
         templeSelector.previousButton = MakeButton("Previous", selector.transform, templeSelector.Previous).gameObject;
         templeSelector.nextButton = MakeButton("Next", selector.transform, templeSelector.Next).gameObject;
         Wire(game, ("levelSelection", Wire(levelSelect.AddComponent<LevelSelectionScript>(), ("gameScript", game))));

@@ -45,6 +45,8 @@ namespace UnityEngine
 
         public static int RoundToInt(float f) => (int)System.Math.Round(f);
 
+        public static int Abs(int value) => System.Math.Abs(value);
+
         /// <summary>
         /// Moves current toward target as a critically damped spring that arrives in about
         /// smoothTime seconds.

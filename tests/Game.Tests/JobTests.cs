@@ -89,6 +89,10 @@ public class JobTests : Session
         Assert.Contains("Panels: Game over panel", screen);
         Assert.Contains("Player trail: (0,0)\n", screen);
         Assert.Contains("Monster trail: ", screen);
+        Run("click Retry");
+        for (int turn = 0; turn < 20 && !screen.Contains("Animator: Death"); turn++) Run("key W");
+        Assert.Contains("Animator: Death", screen);
+        Assert.DoesNotContain("HitWall", screen);
     }
 
     [Fact]
@@ -135,7 +139,8 @@ public class JobTests : Session
     public void PuzzleModePlaysTheChosenMapWithTheChosenHintAndThunder()
     {
         Start();
-        Run("click Play", "click Puzzle", "click Chosen");
+        Run("click Play", "click Campaign", "click 1", "wait 1.1", "click Pause", "click Leave level", "click Back");
+        Run("click Puzzle", "click Chosen");
         Assert.Contains("Buttons: Ruins, Well, Cellar, Garden, Catacombs, Labyrinth, Cancel, Done, Chosen *", screen);
         Run("click Ruins");
         Assert.Contains("Map name: \"Ruins\"", screen);
@@ -147,6 +152,7 @@ public class JobTests : Session
         Assert.Equal((true, 5, 7), (Game.mapData.hasThunder, Game.mapData.minThunderDelay, Game.mapData.maxThunderDelay));
         Run("key P", "wait 2.1");
         Assert.Equal(1, PlayerPrefs.GetInt("Puzzle16"));
+        Assert.Equal(0, PlayerPrefs.GetInt("UnlockedLevels"));
         Assert.Contains("Pictures: Puzzle treasure Puzzle trophy 16\n", screen);
         Run("click Menu", "click Large", "click Start");
         Assert.Equal(10, Game.mapData.size);
@@ -243,9 +249,12 @@ public class JobTests : Session
         Run("mouse down left -2.5 -2.5", "mouse move -1.5 -2.5", "mouse up left -1.5 -2.5");
         Assert.Equal(3, Game.mapData.nodes[0][0].connections);
         Assert.Contains("Maze | #  3  ", screen);
+        Run("mouse down left -2.5 -1.5", "mouse move 0.5 -1.5", "mouse up left 0.5 -1.5");
+        Assert.Equal(10, Game.mapData.nodes[0][1].connections);
         Run("mouse down right -2.5 -2.5", "mouse move -2.5 -1.5", "mouse up right -2.5 -1.5");
         Assert.Equal(1, Game.mapData.nodes[0][0].connections);
-        Run("click Puddles", "mouse down left -2.5 -2.5", "mouse up left -2.5 -2.5");
+        Assert.DoesNotContain("Exception", Run("click Puddles", "mouse down left 3.5 0.5"));
+        Run("mouse up left 3.5 0.5", "mouse down left -2.5 -2.5", "mouse up left -2.5 -2.5");
         Assert.Contains("Maze | #  1~ ", screen);
         Run("click Player", "mouse down left 0.5 1.5", "mouse up left 0.5 1.5", "toggle Player random off", "toggle Player visible on");
         Assert.Contains("Player marker (3,4)", screen);
