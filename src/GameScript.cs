@@ -120,8 +120,7 @@ public class GameScript : MonoBehaviour
         fastAnimations = PlayerPrefs.GetInt("FastAnimations") == 1;
         if (fastAnimationsToggle != null) fastAnimationsToggle.SetIsOnWithoutNotify(fastAnimations);
 
-        int lastBeatLevel = PlayerPrefs.GetInt("UnlockedLevels");
-        this.lastBeatLevel = lastBeatLevel;
+        lastBeatLevel = PlayerPrefs.GetInt("UnlockedLevels");
         if(levelSelectPanel != null)
         {
             levelSelectPanel.SetActive(true);
@@ -186,10 +185,8 @@ public class GameScript : MonoBehaviour
         {
             for (int y = 0; y < mapData.size; y++)
             {
-                int id = 0;
-
                 // Cells are shifted by size / 2 so the maze is centred on the tilemap origin.
-                mazeTilemap.SetTile(new Vector3Int(x - mapData.size / 2, y - mapData.size / 2, 0), CurrentTileset.MazeTiles[id]);
+                mazeTilemap.SetTile(new Vector3Int(x - mapData.size / 2, y - mapData.size / 2, 0), CurrentTileset.MazeTiles[0]);
             }
         }
         SetMapBorders();
@@ -210,7 +207,7 @@ public class GameScript : MonoBehaviour
             // Random.Range(0, 3) picks index 0, 1 or 2, so each edge border array needs at least
             // three tiles.
             mazeTilemap.SetTile(new Vector3Int(i - mapData.size / 2, -mapData.size / 2 - 1, 0), CurrentTileset.BottomBorderTiles[Random.Range(0, 3)]);
-            mazeTilemap.SetTile(new Vector3Int(i - mapData.size / 2, mapData.size / 2 + mapData.size % 2, 0), CurrentTileset.TopBorderTiles[Random.Range(0, 3)]);
+            mazeTilemap.SetTile(new Vector3Int(i - mapData.size / 2, mapData.size / 2 + big, 0), CurrentTileset.TopBorderTiles[Random.Range(0, 3)]);
         }
         for (int i = -1; i < (mapData.size + big); i++)
         {
@@ -230,11 +227,11 @@ public class GameScript : MonoBehaviour
 
         // Scale is inversely proportional to the map size, so every maze fills the same area. For
         // example, size 8 gives about 0.3586.
-        float cameraResize = 2.8687499f / (float)newSize;
+        float cameraResize = 2.8687499f / newSize;
         scaler.localScale = Vector3.one * cameraResize;
 
         // Odd sizes are shifted left by 1.5 / size to offset the extra border column.
-        float alignment = newSize % 2 == 0 ? 0f : -1.5f / (float)newSize;
+        float alignment = newSize % 2 == 0 ? 0f : -1.5f / newSize;
         scaler.localPosition = new Vector3(alignment, 1.2f, 0f);
 
         InitializeMap();
@@ -469,7 +466,7 @@ public class GameScript : MonoBehaviour
                         }
 
                         isConnection = !isConnection;
-                        if (isConnection == true) y++;
+                        if (isConnection) y++;
                     }
 
                     x++;
@@ -601,7 +598,6 @@ public class GameScript : MonoBehaviour
 
         if (randomizePlayer)
         {
-            playerPos = new Vector2Int(0, 0);
             int posIndex = Random.Range(0, availablePositions.Count);
 
             playerPos = availablePositions[posIndex].position;
@@ -840,9 +836,9 @@ public class GameScript : MonoBehaviour
         if (entranceIcon != null)
         {
             Vector2 pos = mapData.MapToWorld(player.position);
-            Vector3 excl = new Vector3(pos.x + 0.5f, pos.y + 0.5f, -1);
+            Vector3 iconPos = new Vector3(pos.x + 0.5f, pos.y + 0.5f, -1);
 
-            entranceIcon.transform.localPosition = excl;
+            entranceIcon.transform.localPosition = iconPos;
         }
     }
 
@@ -851,23 +847,23 @@ public class GameScript : MonoBehaviour
         if (entranceIcon != null)
         {
             Vector2 pos = mapData.MapToWorld(player.position);
-            Vector3 excl = new Vector3(pos.x + 0.5f, pos.y + 0.5f, -1);
+            Vector3 iconPos = new Vector3(pos.x + 0.5f, pos.y + 0.5f, -1);
 
             // The player trail is nudged by +0.05 and the monster trail by -0.05 on x and y, so
             // the two lines stay visible where the paths overlap.
             Vector3 lineDisplacement = Vector3.one * 0.05f;
 
-            playerIcon.transform.localPosition = excl;
+            playerIcon.transform.localPosition = iconPos;
 
             if (addLine)
             {
                 playerLine.positionCount++;
-                playerLine.SetPosition(playerLine.positionCount - 1, excl + lineDisplacement);
+                playerLine.SetPosition(playerLine.positionCount - 1, iconPos + lineDisplacement);
             }
             else
             {
                 playerLine.positionCount = 1;
-                playerLine.SetPosition(0, excl + lineDisplacement);
+                playerLine.SetPosition(0, iconPos + lineDisplacement);
             }
         }
     }
@@ -877,9 +873,9 @@ public class GameScript : MonoBehaviour
         if(monsterIcon != null)
         {
             Vector2 pos = mapData.MapToWorld(monster.position);
-            Vector3 excl = new Vector3(pos.x + 0.5f, pos.y + 0.5f, -1);
+            Vector3 iconPos = new Vector3(pos.x + 0.5f, pos.y + 0.5f, -1);
 
-            cageIcon.transform.localPosition = excl;
+            cageIcon.transform.localPosition = iconPos;
         }
     }
 
@@ -888,21 +884,21 @@ public class GameScript : MonoBehaviour
         if(monsterIcon != null)
         {
             Vector2 pos = mapData.MapToWorld(monster.position);
-            Vector3 excl = new Vector3(pos.x + 0.5f, pos.y + 0.5f, -1);
+            Vector3 iconPos = new Vector3(pos.x + 0.5f, pos.y + 0.5f, -1);
 
             Vector3 lineDisplacement = new Vector3(-0.05f, -0.05f, 0.05f);
 
-            monsterIcon.transform.localPosition = excl;
+            monsterIcon.transform.localPosition = iconPos;
 
             if (addLine)
             {
                 monsterLine.positionCount++;
-                monsterLine.SetPosition(monsterLine.positionCount - 1, excl + lineDisplacement);
+                monsterLine.SetPosition(monsterLine.positionCount - 1, iconPos + lineDisplacement);
             }
             else
             {
                 monsterLine.positionCount = 1;
-                monsterLine.SetPosition(0, excl + lineDisplacement);
+                monsterLine.SetPosition(0, iconPos + lineDisplacement);
             }
         }        
     }
@@ -912,9 +908,9 @@ public class GameScript : MonoBehaviour
         if(victoryIcon != null && mapData.victorySpawn.x >= 0)
         {
             Vector2 pos = mapData.MapToWorld(mapData.victorySpawn);
-            Vector3 excl = new Vector3(pos.x + 0.5f, pos.y + 0.5f, -1);
+            Vector3 iconPos = new Vector3(pos.x + 0.5f, pos.y + 0.5f, -1);
 
-            victoryIcon.transform.localPosition = excl;
+            victoryIcon.transform.localPosition = iconPos;
         }
     }
 
@@ -1161,22 +1157,22 @@ public class GameScript : MonoBehaviour
         int xMod = 0;
         int yMod = 0;
 
-        byte nextNodeConnections = 0;
+        byte connectionBit = 0;
 
         // Each direction pairs a step with the connection bit the current node must have to go
         // that way: Right 1, Up 2, Left 4, Down 8. A direction outside these four leaves the bit
         // at 0, so the loop below never runs and the shot misses.
         switch (direction)
         {
-            case EDirection.Right: xMod = 1; nextNodeConnections = 1; break;
-            case EDirection.Down: yMod = -1; nextNodeConnections = 8; break;
-            case EDirection.Left: xMod = -1; nextNodeConnections = 4; break;
-            case EDirection.Up: yMod = 1; nextNodeConnections = 2; break;
+            case EDirection.Right: xMod = 1; connectionBit = 1; break;
+            case EDirection.Down: yMod = -1; connectionBit = 8; break;
+            case EDirection.Left: xMod = -1; connectionBit = 4; break;
+            case EDirection.Up: yMod = 1; connectionBit = 2; break;
         }
 
         // The shot travels node by node while the node it stands on opens toward the chosen
         // direction, so a wall stops it before it reaches the monster.
-        while ((mapData.nodes[x][y].connections & nextNodeConnections) > 0)
+        while ((mapData.nodes[x][y].connections & connectionBit) > 0)
         {
             x += xMod;
             y += yMod;
