@@ -227,34 +227,34 @@ public class MapEditorScript : MonoBehaviour
                                     {
                                         // Each mask clears one direction bit; 14 clears +x, 11
                                         // clears -x, 13 clears +y and 7 clears -y.
-                                        byte add1 = 0;
-                                        byte add2 = 0;
+                                        byte mask1 = 0;
+                                        byte mask2 = 0;
                                         if (mapPos2.x > mapPos1.x)
                                         {
-                                            add1 = 14;
-                                            add2 = 11;
+                                            mask1 = 14;
+                                            mask2 = 11;
                                         }
 
                                         if (mapPos2.x < mapPos1.x)
                                         {
-                                            add1 = 11;
-                                            add2 = 14;
+                                            mask1 = 11;
+                                            mask2 = 14;
                                         }
 
                                         if (mapPos2.y > mapPos1.y)
                                         {
-                                            add1 = 13;
-                                            add2 = 7;
+                                            mask1 = 13;
+                                            mask2 = 7;
                                         }
 
                                         if (mapPos2.y < mapPos1.y)
                                         {
-                                            add1 = 7;
-                                            add2 = 13;
+                                            mask1 = 7;
+                                            mask2 = 13;
                                         }
 
-                                        newCon1 = (byte)(mapData.nodes[mapPos1.x][mapPos1.y].connections & add1);
-                                        newCon2 = (byte)(mapData.nodes[mapPos2.x][mapPos2.y].connections & add2);
+                                        newCon1 = (byte)(mapData.nodes[mapPos1.x][mapPos1.y].connections & mask1);
+                                        newCon2 = (byte)(mapData.nodes[mapPos2.x][mapPos2.y].connections & mask2);
                                     }
 
                                     mapData.nodes[mapPos1.x][mapPos1.y].connections = newCon1;
@@ -404,19 +404,19 @@ public class MapEditorScript : MonoBehaviour
         mapData.objective = objective;
     }
 
-    public void SetMinThunder(string size)
+    public void SetMinThunder(string delay)
     {
-        mapData.minThunderDelay = Int32.Parse(size);
+        mapData.minThunderDelay = Int32.Parse(delay);
     }
 
-    public void SetMaxThunder(string size)
+    public void SetMaxThunder(string delay)
     {
-        mapData.maxThunderDelay = Int32.Parse(size);
+        mapData.maxThunderDelay = Int32.Parse(delay);
     }
 
-    public void SetMinDistance(string size)
+    public void SetMinDistance(string distance)
     {
-        mapData.minMonsterDistance = Int32.Parse(size);
+        mapData.minMonsterDistance = Int32.Parse(distance);
     }
 
     bool IsVectorInMap(Vector2Int pos)
@@ -511,11 +511,10 @@ public class MapEditorScript : MonoBehaviour
     /// </summary>
     private bool ValidClickPosition(Vector3 worldPos)
     {
-        Vector3 worldClick = GetWorldClick();
-        var size = mapData.size/2;
+        var halfSize = mapData.size/2;
         var d = 1f / transform.localScale.x;
-        return worldClick.x > -size && worldClick.x <= size + d * (mapData.size % 2) &&
-               worldClick.y > -size && worldClick.y <= size + d * (mapData.size % 2);
+        return worldPos.x > -halfSize && worldPos.x <= halfSize + d * (mapData.size % 2) &&
+               worldPos.y > -halfSize && worldPos.y <= halfSize + d * (mapData.size % 2);
     }
 
     /// <summary>
