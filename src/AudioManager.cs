@@ -53,7 +53,7 @@ public class AudioManager : MonoBehaviour
         }
         
         // Assign audio channel
-        var first_index = 0;
+        var leastAdvancedIndex = 0;
         // Any playing channel reports a time below 100 seconds only if its clip is shorter than
         // that; the search keeps the channel with the smallest playback time, the most recently
         // started one.
@@ -75,15 +75,15 @@ public class AudioManager : MonoBehaviour
 
             if (sfxChannels[i].time < time)
             {
-                first_index = i;
+                leastAdvancedIndex = i;
                 time = sfxChannels[i].time;
             }
         }
 
-        sfxChannels[first_index].clip = GetClip(clip);
-        sfxChannels[first_index].volume = type.volume;
-        sfxChannels[first_index].pitch = 1 + UnityEngine.Random.Range(-type.pitchVariation, type.pitchVariation);
-        sfxChannels[first_index].Play();
+        sfxChannels[leastAdvancedIndex].clip = GetClip(clip);
+        sfxChannels[leastAdvancedIndex].volume = type.volume;
+        sfxChannels[leastAdvancedIndex].pitch = 1 + UnityEngine.Random.Range(-type.pitchVariation, type.pitchVariation);
+        sfxChannels[leastAdvancedIndex].Play();
     }
 
     public void PlayLoop(SFX clip, float volume = 1)

@@ -35,11 +35,11 @@ public class BackgroundScript : MonoBehaviour
     {      
         // Each new image lands at a random local offset and is moved last among its siblings so it
         // draws above the others while fading in.
-        float RandomX = Random.Range(-3097f, 4097f);
-        float RandomY = Random.Range(-2618f, 2618f);
+        float randomX = Random.Range(-3097f, 4097f);
+        float randomY = Random.Range(-2618f, 2618f);
         // Cycles through the images in order, wrapping back to zero after the last.
         currentImage = (currentImage + 1) % images.Length;
-        images[currentImage].GetComponent<RectTransform>().localPosition = new Vector2(RandomX, RandomY);
+        images[currentImage].GetComponent<RectTransform>().localPosition = new Vector2(randomX, randomY);
         images[currentImage].transform.SetAsLastSibling();
         alpha = 0;
         images[currentImage].color = new Color(255, 255, 255, 0);

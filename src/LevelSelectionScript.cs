@@ -76,7 +76,7 @@ public class LevelSelectionScript : MonoBehaviour
     }
 
     /// <summary>
-    /// Invoked by name, so renaming this method breaks the call in LoadLevel.
+    /// Invoked by LoadLevel once the fade-out has run.
     /// </summary>
     public void DelayedLoadLevel()
     {

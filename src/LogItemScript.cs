@@ -12,17 +12,17 @@ public class LogItemScript : MonoBehaviour
     public void SetItem(Sprite sprite, ELogSide side)
     {
         imageObject.GetComponent<Image>().sprite = sprite;
-        float value = 90f;
+        float offset = 90f;
         switch (side)
         {
             case ELogSide.Player:
-                imageObject.transform.localPosition = Vector2.up * value;
+                imageObject.transform.localPosition = Vector2.up * offset;
                 break;
             case ELogSide.Neutral:
                 imageObject.transform.localPosition = Vector2.zero;
                 break;
             case ELogSide.Monster:
-                imageObject.transform.localPosition = Vector2.down * value;
+                imageObject.transform.localPosition = Vector2.down * offset;
                 break;
         }
     }

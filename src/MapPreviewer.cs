@@ -29,7 +29,7 @@ public class MapPreviewer : MonoBehaviour
     {
         // Cells are square and fill the layout's width, so a 10-wide map in a 500-unit panel gives
         // 50-unit cells.
-        float scale = layout.gameObject.GetComponent<RectTransform>().sizeDelta.x / (float)data.size;
+        float scale = layout.gameObject.GetComponent<RectTransform>().sizeDelta.x / data.size;
         layout.cellSize = Vector2.one * scale;
 
         // Destroy only takes effect at the end of the frame, so old tiles still count as children
@@ -54,17 +54,14 @@ public class MapPreviewer : MonoBehaviour
     }
 
     /// <summary>
-    /// Only file names are used here; the text is read but each map is parsed later through
-    /// GameScript.LoadMap when its button is clicked.
+    /// Only file names are used here; each map is parsed later through GameScript.LoadMap when its
+    /// button is clicked.
     /// </summary>
     void LoadMapFilesFrom(string folder)
     {
         TextAsset[] files = Resources.LoadAll<TextAsset>("Maps/" + folder);
         foreach (TextAsset textAsset in files)
         {
-            string text = textAsset.text;
-            string[] lines = text.Split('\n');
-
             string filename = textAsset.name;
             CreateMapLoadButton(folder, filename);
         }

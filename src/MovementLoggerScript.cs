@@ -57,7 +57,6 @@ public class MovementLoggerScript : MonoBehaviour
         GameObject item = Instantiate(LogItemPrefab);
         item.transform.SetParent(log.content);
         item.transform.localScale = Vector3.one;
-        Image image = item.GetComponent<Image>();
         LogItemScript itemScript = item.GetComponent<LogItemScript>();
         switch (direction)
         {
@@ -94,7 +93,6 @@ public class MovementLoggerScript : MonoBehaviour
         GameObject item = Instantiate(LogItemPrefab);
         item.transform.SetParent(log.content);
         item.transform.localScale = Vector3.one;
-        Image image = item.GetComponent<Image>();
         LogItemScript itemScript = item.GetComponent<LogItemScript>();
         itemScript.SetItem(sprMonsterPuddle, ELogSide.Monster);
 
@@ -108,7 +106,6 @@ public class MovementLoggerScript : MonoBehaviour
         GameObject item = Instantiate(LogItemPrefab);
         item.transform.SetParent(log.content);
         item.transform.localScale = Vector3.one;
-        Image image = item.GetComponent<Image>();
         LogItemScript itemScript = item.GetComponent<LogItemScript>();
         itemScript.SetItem(sprMonsterBrick, ELogSide.Monster);
 
@@ -122,7 +119,6 @@ public class MovementLoggerScript : MonoBehaviour
         GameObject item = Instantiate(LogItemPrefab);
         item.transform.SetParent(log.content);
         item.transform.localScale = Vector3.one;
-        Image image = item.GetComponent<Image>();
         LogItemScript itemScript = item.GetComponent<LogItemScript>();
         itemScript.SetItem(sprThunder, ELogSide.Monster);
 
@@ -137,7 +133,6 @@ public class MovementLoggerScript : MonoBehaviour
         GameObject item = Instantiate(LogItemPrefab);
         item.transform.SetParent(log.content);
         item.transform.localScale = Vector3.one;
-        Image image = item.GetComponent<Image>();
         LogItemScript itemScript = item.GetComponent<LogItemScript>();
         switch (direction)
         {

@@ -23,20 +23,20 @@ public class TreasureMenuScript : MonoBehaviour
     private void OnEnable()
     {
         noTreasureYet.SetActive(true);
-        foreach(Transform trophy in container)
+        foreach(Transform oldShelf in container)
         {
             // Old shelves are destroyed only at the end of the frame, so they are still present
             // while new ones are being added.
-            Destroy(trophy.gameObject);
+            Destroy(oldShelf.gameObject);
         }
 
         trophies = 0;
 
         for (int i = 0; i < 5; i++)
         {
-            int x = PlayerPrefs.GetInt("Campaign" + i);
-            if(x>0)
-                AddTrophy(ETrophy.Campaign, i, x);
+            int count = PlayerPrefs.GetInt("Campaign" + i);
+            if(count>0)
+                AddTrophy(ETrophy.Campaign, i, count);
         }
         // The count resets after the campaign trophies, so puzzle trophies start on a new shelf.
         trophies = 0;
@@ -44,9 +44,9 @@ public class TreasureMenuScript : MonoBehaviour
         // 36 puzzle ids: 4 sizes × 3 hints × 3 thunder levels.
         for (int i = 35; i >= 0; i--)
         {
-            int x = PlayerPrefs.GetInt("Puzzle" + i);
-            if(x>0)
-                AddTrophy(ETrophy.Puzzle, i, x);
+            int count = PlayerPrefs.GetInt("Puzzle" + i);
+            if(count>0)
+                AddTrophy(ETrophy.Puzzle, i, count);
         }
         
     }
