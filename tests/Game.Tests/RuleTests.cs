@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The rules the jobs rest on: path finding, shots, map loading, spawns, trophies and hints.
+/// The rules the features rest on: path finding, shots, map loading, spawns, trophies and hints.
 /// </summary>
 public class RuleTests : Session
 {

@@ -4,9 +4,9 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// One test a job of shared/JOBS.md, played through the example host.
+/// One test per feature of the game, played through the example host.
 /// </summary>
-public class JobTests : Session
+public class FeatureTests : Session
 {
     [Fact]
     public void StartSavesSoundAndShowsTheMainMenuOverTheMovingBackground()
